@@ -1,3 +1,4 @@
+using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 
 namespace Microsoft.Windows.Foundation.UndockedRegFreeWinRTCS
@@ -20,5 +21,16 @@ namespace Microsoft.Windows.Foundation.UndockedRegFreeWinRTCS
         /// </returns>
         [DllImport("Microsoft.WindowsAppRuntime.dll", CharSet = CharSet.Unicode, ExactSpelling = true)]
         internal static extern int WindowsAppRuntime_EnsureIsLoaded();
+    }
+
+    internal static class AutoInitialize
+    {
+        // Runs when the module loads, before App or any WinRT type is touched, so that the
+        // self-contained runtime resolves WinUI's types from the app's own folder.
+        [ModuleInitializer]
+        internal static void AccessWindowsAppSDK()
+        {
+            NativeMethods.WindowsAppRuntime_EnsureIsLoaded();
+        }
     }
 } // End namespace

@@ -163,6 +163,9 @@ namespace IpE
                     if (AssignmentMode.SelectedIndex == 0)
                     {
                         Class.NicHelper.SetDynamicIP(Nic.Description);
+                        // The DNS list cannot be edited in this mode, so a null search order hands
+                        // the DNS servers back to DHCP as well.
+                        Class.NicHelper.SetDNS(Nic.Description, null);
                         // After switching to DHCP, the adapter is read back to show the addresses
                         // it now reports. The static branch keeps whatever the user typed.
                         GetNicDetails(Nic.Description);

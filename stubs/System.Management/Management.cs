@@ -2,6 +2,7 @@
 // on Windows; compiled into tests/IpE.Tests alone. Its instances are this machine's adapters as
 // System.Net.NetworkInformation reports them. The methods change those instances in memory for the
 // life of the process and never touch the machine's real network configuration.
+using System.Buffers.Binary;
 using System.Collections;
 using System.Net;
 using System.Net.NetworkInformation;
@@ -24,24 +25,47 @@ public class InvokeMethodOptions
 {
 }
 
+public class ManagementException : Exception
+{
+    public ManagementException(string message) : base(message)
+    {
+    }
+}
+
 public class ManagementObject : ManagementBaseObject
 {
     public ManagementBaseObject GetMethodParameters(string methodName) => new();
 
     public ManagementBaseObject InvokeMethod(string methodName, ManagementBaseObject inParameters, InvokeMethodOptions options)
     {
+        // WMI's codes for a rejected value: 70 invalid IP address, 66 invalid subnet mask, 71 invalid
+        // gateway. The adapter is left as it was.
+        uint returnValue = 0;
         switch (methodName)
         {
             case "EnableStatic":
-                this["IPAddress"] = inParameters["IPAddress"];
-                this["IPSubnet"] = inParameters["SubnetMask"];
-                this["DHCPEnabled"] = false;
+                returnValue = !AllValid(inParameters["IPAddress"], IsAddress) ? 70u : !AllValid(inParameters["SubnetMask"], IsMask) ? 66u : 0u;
+                if (returnValue == 0)
+                {
+                    this["IPAddress"] = inParameters["IPAddress"];
+                    this["IPSubnet"] = inParameters["SubnetMask"];
+                    this["DHCPEnabled"] = false;
+                }
                 break;
             case "SetGateways":
-                this["DefaultIPGateway"] = inParameters["DefaultIPGateway"];
+                returnValue = AllValid(inParameters["DefaultIPGateway"], IsAddress) ? 0u : 71u;
+                if (returnValue == 0)
+                {
+                    this["DefaultIPGateway"] = inParameters["DefaultIPGateway"];
+                }
                 break;
             case "SetDNSServerSearchOrder":
-                this["DNSServerSearchOrder"] = inParameters["DNSServerSearchOrder"];
+                // A null order goes back to the servers DHCP gives; none are known here.
+                returnValue = AllValid(inParameters["DNSServerSearchOrder"] ?? Array.Empty<string>(), IsAddress) ? 0u : 70u;
+                if (returnValue == 0)
+                {
+                    this["DNSServerSearchOrder"] = inParameters["DNSServerSearchOrder"];
+                }
                 break;
             case "EnableDHCP":
                 this["DHCPEnabled"] = true;
@@ -51,20 +75,41 @@ public class ManagementObject : ManagementBaseObject
         }
 
         var outParameters = new ManagementBaseObject();
-        outParameters["ReturnValue"] = 0u;
+        outParameters["ReturnValue"] = returnValue;
         return outParameters;
+    }
+
+    private static bool AllValid(object values, Func<string, bool> isValid) => values is string[] strings && strings.All(isValid);
+
+    private static bool IsAddress(string text) =>
+        text.Split('.').Length == 4 && IPAddress.TryParse(text, out var address) && address.AddressFamily == AddressFamily.InterNetwork;
+
+    // A mask is a run of one bits followed only by zero bits.
+    private static bool IsMask(string text)
+    {
+        if (!IsAddress(text))
+        {
+            return false;
+        }
+
+        uint inverted = ~BinaryPrimitives.ReadUInt32BigEndian(IPAddress.Parse(text).GetAddressBytes());
+        return (inverted & (inverted + 1)) == 0;
     }
 
     public object InvokeMethod(string methodName, object[] args) => InvokeMethod(methodName, null, null)["ReturnValue"];
 }
 
-public class ManagementObjectCollection : IEnumerable
+public class ManagementObjectCollection : IEnumerable, IDisposable
 {
     private readonly IEnumerable<ManagementObject> instances;
 
     internal ManagementObjectCollection(IEnumerable<ManagementObject> instances) => this.instances = instances;
 
     public IEnumerator GetEnumerator() => instances.GetEnumerator();
+
+    public void Dispose()
+    {
+    }
 }
 
 public class ManagementClass : IDisposable

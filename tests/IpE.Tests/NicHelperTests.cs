@@ -60,6 +60,17 @@ public class NicHelperTests
     }
 
     [Fact]
+    public void SavingAnAddressThatWmiRejectsThrowsAndLeavesTheAdapterUnchanged()
+    {
+        var before = Describe(NicHelper.GetAdapterDetails(LoopbackName));
+
+        Assert.Throws<System.Management.ManagementException>(() =>
+            NicHelper.SetStaticIP(LoopbackName, "192.0.2.256", "255.255.255.0", "192.0.2.99"));
+
+        Assert.Equal(before, Describe(NicHelper.GetAdapterDetails(LoopbackName)));
+    }
+
+    [Fact]
     public void SavingAutomaticTurnsDhcpOnAndKeepsDnsServers()
     {
         NicHelper.SetStaticIP(LoopbackName, "192.0.2.20", "255.255.255.0", "192.0.2.1");

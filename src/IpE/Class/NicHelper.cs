@@ -26,7 +26,9 @@ public static class NicHelper
     /// </summary>
     public static void SetStaticIP(string adapterName, string ip, string mask, string gateway)
     {
-        foreach (ManagementObject mo in new ManagementClass("Win32_NetworkAdapterConfiguration").GetInstances())
+        using var moClass = new ManagementClass("Win32_NetworkAdapterConfiguration");
+        using var instances = moClass.GetInstances();
+        foreach (ManagementObject mo in instances)
         {
             // Adapters are matched by Description, so the name passed in must equal that text
             // exactly; if nothing matches, the method silently does nothing.
@@ -39,21 +41,31 @@ public static class NicHelper
             var newIP = mo.GetMethodParameters("EnableStatic");
             newIP["IPAddress"] = new[] { ip };
             newIP["SubnetMask"] = new[] { mask };
-            // The address and mask are set before the gateway, and the return codes of both calls
-            // are not checked.
-            mo.InvokeMethod("EnableStatic", newIP, null);
+            // The address and mask are set before the gateway. WMI reports a rejected value only
+            // in ReturnValue, where 0 and 1 mean success, so anything else is thrown.
+            var result = mo.InvokeMethod("EnableStatic", newIP, null);
+            if ((uint)result["ReturnValue"] > 1)
+            {
+                throw new ManagementException("EnableStatic returned " + result["ReturnValue"]);
+            }
 
             // Gateway
             var newGate = mo.GetMethodParameters("SetGateways");
             newGate["DefaultIPGateway"] = new[] { gateway };
-            mo.InvokeMethod("SetGateways", newGate, null);
+            result = mo.InvokeMethod("SetGateways", newGate, null);
+            if ((uint)result["ReturnValue"] > 1)
+            {
+                throw new ManagementException("SetGateways returned " + result["ReturnValue"]);
+            }
             break;
         }
     }
 
     public static void SetDNS(string adapterName, string[] dnsServers)
     {
-        foreach (ManagementObject mo in new ManagementClass("Win32_NetworkAdapterConfiguration").GetInstances())
+        using var moClass = new ManagementClass("Win32_NetworkAdapterConfiguration");
+        using var instances = moClass.GetInstances();
+        foreach (ManagementObject mo in instances)
         {
             if (mo["Description"].ToString() != adapterName)
             {
@@ -63,14 +75,20 @@ public static class NicHelper
             var newDns = mo.GetMethodParameters("SetDNSServerSearchOrder");
             // An empty array is passed on unchanged as the new search order.
             newDns["DNSServerSearchOrder"] = dnsServers;
-            mo.InvokeMethod("SetDNSServerSearchOrder", newDns, null);
+            var result = mo.InvokeMethod("SetDNSServerSearchOrder", newDns, null);
+            if ((uint)result["ReturnValue"] > 1)
+            {
+                throw new ManagementException("SetDNSServerSearchOrder returned " + result["ReturnValue"]);
+            }
             break;
         }
     }
 
     public static void SetDynamicIP(string adapterName)
     {
-        foreach (ManagementObject mo in new ManagementClass("Win32_NetworkAdapterConfiguration").GetInstances())
+        using var moClass = new ManagementClass("Win32_NetworkAdapterConfiguration");
+        using var instances = moClass.GetInstances();
+        foreach (ManagementObject mo in instances)
         {
             if (mo["Description"].ToString() != adapterName)
             {

@@ -59,7 +59,7 @@ namespace IpE
         {
             try
             {
-                // Step 1: Populate NICs collection
+                // Populate NICs collection
                 foreach (var nic in Class.NicHelper.GetNetworkInterfaces())
                 {
                     // Items are appended without clearing, so a second Loaded event would list
@@ -67,13 +67,13 @@ namespace IpE
                     NICs.Add(nic);
                 }
 
-                // Step 2: Find active NIC
+                // Find active NIC
                 var activeNic = NICs.FirstOrDefault(ni =>
                     ni.OperationalStatus == System.Net.NetworkInformation.OperationalStatus.Up &&
                     ni.NetworkInterfaceType != System.Net.NetworkInformation.NetworkInterfaceType.Loopback &&
                     ni.GetIPProperties().GatewayAddresses.Any());
 
-                // Step 3: Set selected item based on active NIC
+                // Set selected item based on active NIC
                 if (activeNic != null)
                 {
                     // The match is taken from the combo's own items by Id so that SelectedItem is

@@ -89,7 +89,7 @@ namespace IpE
             }
             catch (Exception ex)
             {
-                Class.LogHelper.Append("NIC_LIST_LOAD_ERROR:" + ex?.ToString());
+                Class.LogHelper.Append("NIC_LIST_LOAD_ERROR:" + ex.ToString());
             }
         }
 
@@ -121,7 +121,7 @@ namespace IpE
                         await Task.Delay(300);
                         // Opacity is a UI property, so the fade-in is posted back to the window's
                         // dispatcher thread instead of being set from the thread pool.
-                        base.DispatcherQueue.TryEnqueue(() =>
+                        DispatcherQueue.TryEnqueue(() =>
                         {
                             EditPanel.Opacity = 1;
                         });
@@ -137,7 +137,7 @@ namespace IpE
             }
             catch (Exception ex)
             {
-                Class.LogHelper.Append("NIC_SELECTION_CHANGE_ERROR:" + ex?.ToString());
+                Class.LogHelper.Append("NIC_SELECTION_CHANGE_ERROR:" + ex.ToString());
             }
         }
 
@@ -182,7 +182,7 @@ namespace IpE
                 }
                 catch (Exception ex)
                 {
-                    Class.LogHelper.Append("SAVE_ERROR:" + ex?.ToString());
+                    Class.LogHelper.Append("SAVE_ERROR:" + ex.ToString());
                 }
             }
         }
@@ -191,16 +191,16 @@ namespace IpE
         {
             try
             {
-                base.ExtendsContentIntoTitleBar = true;
+                ExtendsContentIntoTitleBar = true;
 
                 // The title-bar buttons stay dark by default, so they are set to white on a dark
                 // theme to keep them visible.
                 if (Class.ThemeHelper.IsDarkTheme(EditPanel))
                 {
-                    base.AppWindow.TitleBar.ButtonForegroundColor = Microsoft.UI.Colors.White;
+                    AppWindow.TitleBar.ButtonForegroundColor = Microsoft.UI.Colors.White;
                 }
 
-                if (base.AppWindow.Presenter is OverlappedPresenter presenter)
+                if (AppWindow.Presenter is OverlappedPresenter presenter)
                 {
                     presenter.IsMinimizable = false;
                     presenter.IsMaximizable = false;
@@ -208,7 +208,7 @@ namespace IpE
             }
             catch (Exception ex)
             {
-                Class.LogHelper.Append("WINDOW_CONFIG_ERROR:" + ex?.ToString());
+                Class.LogHelper.Append("WINDOW_CONFIG_ERROR:" + ex.ToString());
             }
         }
 
@@ -298,7 +298,7 @@ namespace IpE
             }
             catch (Exception ex)
             {
-                Class.LogHelper.Append("SET_NIC_INFO_ERROR:" + ex?.ToString());
+                Class.LogHelper.Append("SET_NIC_INFO_ERROR:" + ex.ToString());
             }
         }
 
@@ -319,7 +319,7 @@ namespace IpE
             }
             catch (Exception ex)
             {
-                Class.LogHelper.Append("GET_NIC_DETAILS_ERROR:" + ex?.ToString());
+                Class.LogHelper.Append("GET_NIC_DETAILS_ERROR:" + ex.ToString());
             }
         }
 

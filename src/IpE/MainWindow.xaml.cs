@@ -310,12 +310,7 @@ namespace IpE
 
                 Set_NIC_Info(
                     IsDhcp: details.IsDhcp,
-                    adapterDetails: new Class.NicHelper.AdapterDetails(
-                        details.IsDhcp,
-                        details.IpAddress,
-                        details.SubnetMask,
-                        details.Gateway,
-                        details.DnsServers));
+                    adapterDetails: details);
             }
             catch (Exception ex)
             {
